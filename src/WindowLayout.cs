@@ -1,0 +1,311 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class WindowLayout : MonoBehaviour
+{
+	[Serializable]
+	public class GuiAsset
+	{
+		public string name = string.Empty;
+
+		public List<Transform> list = new List<Transform>();
+	}
+
+	public enum Extrude
+	{
+		None = 0,
+		Vertical = 1,
+		Horizontal = 2,
+		Both = 3
+	};
+
+	public WindowLayout.Extrude extrude;
+
+	public bool moveClose;
+
+	public bool closeAsHide;
+
+	[SerializeField]
+	private float m_x;
+
+	[SerializeField]
+	private float m_y;
+
+	[SerializeField]
+	private int m_width;
+
+	[SerializeField]
+	private int m_height;
+
+	[SerializeField]
+	private int m_property;
+
+	[SerializeField]
+	private bool m_hideScene;
+
+	public DockType dock = DockType.Center;
+
+	public WindowType type = WindowType.Normal;
+
+	[SerializeField]
+	private float m_ratio = 1f;
+
+	[SerializeField]
+	private float m_vertical = 1f;
+
+	[SerializeField]
+	private float m_horizontal = 1f;
+
+	[SerializeField]
+	private int m_extrude = 1;
+
+	[SerializeField]
+	private List<WindowLayout.GuiAsset> m_font = new List<WindowLayout.GuiAsset>();
+
+	[SerializeField]
+	private List<WindowLayout.GuiAsset> m_atlas = new List<WindowLayout.GuiAsset>();
+
+	public int extrudeType
+	{
+		get
+		{
+			return this.m_extrude;
+		}
+	}
+
+	public bool hideScene
+	{
+		get
+		{
+			return this.m_hideScene;
+		}
+	}
+
+	public int property
+	{
+		get
+		{
+			return this.m_property;
+		}
+	}
+
+	public float x
+	{
+		get
+		{
+			return this.m_x;
+		}
+		set
+		{
+			this.m_x = value;
+		}
+	}
+
+	public float y
+	{
+		get
+		{
+			return this.m_y;
+		}
+		set
+		{
+			this.m_y = value;
+		}
+	}
+
+	public int width
+	{
+		get
+		{
+			return this.m_width;
+		}
+	}
+
+	public int height
+	{
+		get
+		{
+			return this.m_height;
+		}
+	}
+
+	public float ratio
+	{
+		get
+		{
+			return this.m_ratio;
+		}
+	}
+
+	public float vertical
+	{
+		get
+		{
+			return this.m_vertical;
+		}
+	}
+
+	public float horizontal
+	{
+		get
+		{
+			return this.m_horizontal;
+		}
+	}
+
+	public List<WindowLayout.GuiAsset> font
+	{
+		get
+		{
+			return this.m_font;
+		}
+	}
+
+	public List<WindowLayout.GuiAsset> atlas
+	{
+		get
+		{
+			return this.m_atlas;
+		}
+	}
+
+	private WindowLayout.GuiAsset FindAtlas(string name)
+	{
+		WindowLayout.GuiAsset result = null;
+		List<WindowLayout.GuiAsset>.Enumerator enumerator = this.m_atlas.GetEnumerator();
+		while (enumerator.MoveNext())
+		{
+			WindowLayout.GuiAsset current = enumerator.Current;
+			if (current.name == name)
+			{
+				result = current;
+				break;
+			}
+		}
+		return result;
+	}
+
+	private WindowLayout.GuiAsset FindFont(string name)
+	{
+		WindowLayout.GuiAsset result = null;
+		List<WindowLayout.GuiAsset>.Enumerator enumerator = this.m_font.GetEnumerator();
+		while (enumerator.MoveNext())
+		{
+			WindowLayout.GuiAsset current = enumerator.Current;
+			if (current.name == name)
+			{
+				result = current;
+				break;
+			}
+		}
+		return result;
+	}
+
+	/// <summary>
+	/// Rebuilds the font and atlas groups from scratch on each call. Stops before writing any
+	/// layout values if WindowBackground or its BoxCollider is missing.
+	/// </summary>
+	public void Export()
+	{
+		this.m_font.Clear();
+		this.m_atlas.Clear();
+		Transform transform = base.transform.FindChild("WindowBackground");
+		if (transform == null)
+		{
+			Logger.Error("Can't find WindowBackground node\n");
+			return;
+		}
+		BoxCollider boxCollider = transform.gameObject.GetComponent<BoxCollider>();
+		if (boxCollider == null)
+		{
+			Logger.Error("Can't find BoxCollide in WindowBackground node\n");
+			return;
+		}
+		// The enum values are not the stored bits: Vertical sets bit 1 and Horizontal sets bit 4.
+		// Only None clears earlier bits; the other choices OR into the previous value.
+		if (this.extrude == WindowLayout.Extrude.None)
+		{
+			this.m_extrude = 0;
+		}
+		else if (this.extrude == WindowLayout.Extrude.Vertical)
+		{
+			this.m_extrude |= 1;
+		}
+		else if (this.extrude == WindowLayout.Extrude.Horizontal)
+		{
+			this.m_extrude |= 4;
+		}
+		else if (this.extrude == WindowLayout.Extrude.Both)
+		{
+			this.m_extrude |= 1;
+			this.m_extrude |= 4;
+		}
+		// Property flags are only ever added, so unticking moveClose or closeAsHide leaves the bit
+		// from an earlier export.
+		if (this.moveClose)
+		{
+			this.m_property |= 1;
+		}
+		if (this.closeAsHide)
+		{
+			this.m_property |= 2;
+		}
+		// Position is stored as a fraction of the screen, e.g. x 480 on a 960-wide screen gives
+		// 0.5.
+		this.m_x = base.transform.position.x / (float)Screen.width;
+		this.m_y = base.transform.position.y / (float)Screen.height;
+		// Size comes from the collider and is truncated to whole units, so 300.9 becomes 300.
+		this.m_width = (int)boxCollider.size.x;
+		this.m_height = (int)boxCollider.size.y;
+		this.m_vertical = (float)this.m_height / (float)Screen.height;
+		this.m_horizontal = (float)this.m_width / (float)Screen.width;
+		// A collider height under 1 gives m_height 0, which makes the ratio infinite or NaN.
+		this.m_ratio = (float)this.m_width / (float)this.m_height;
+		// Passing true also collects sprites under inactive children.
+		UISprite[] componentsInChildren = base.gameObject.GetComponentsInChildren<UISprite>(true);
+		UISprite[] array = componentsInChildren;
+		for (int i = 0; i < array.Length; i++)
+		{
+			UISprite uISprite = array[i];
+			UIAtlas atlas = uISprite.atlas;
+			// A sprite with no atlas fails here, because atlas.name is read without a null check.
+			WindowLayout.GuiAsset guiAsset = this.FindAtlas(atlas.name);
+			if (guiAsset != null)
+			{
+				guiAsset.list.Add(uISprite.transform);
+			}
+			else
+			{
+				guiAsset = new WindowLayout.GuiAsset();
+				guiAsset.name = atlas.name;
+				guiAsset.list.Add(uISprite.transform);
+				this.m_atlas.Add(guiAsset);
+			}
+			// The atlas is detached after grouping, so a second export cannot regroup this sprite.
+			uISprite.atlas = null;
+		}
+		UILabel[] componentsInChildren2 = base.gameObject.GetComponentsInChildren<UILabel>(true);
+		UILabel[] array2 = componentsInChildren2;
+		for (int j = 0; j < array2.Length; j++)
+		{
+			UILabel uILabel = array2[j];
+			UIFont font = uILabel.font;
+			WindowLayout.GuiAsset guiAsset2 = this.FindFont(font.name);
+			if (guiAsset2 != null)
+			{
+				guiAsset2.list.Add(uILabel.transform);
+			}
+			else
+			{
+				guiAsset2 = new WindowLayout.GuiAsset();
+				guiAsset2.name = font.name;
+				guiAsset2.list.Add(uILabel.transform);
+				this.m_font.Add(guiAsset2);
+			}
+			// The font is detached the same way as the atlas above, and a label with no font fails
+			// at font.name.
+			uILabel.font = null;
+		}
+	}
+}
