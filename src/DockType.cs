@@ -1,0 +1,4 @@
+public enum DockType
+{
+	Center = 0,
+}
