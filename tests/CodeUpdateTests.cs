@@ -5,23 +5,20 @@ using System.Threading;
 using UnityEngine;
 using Xunit;
 
-// Jobs 3 to 5: the start plays the code update against the server stand-in, as the example does.
-public class CodeUpdateTests : IDisposable
+/// <summary>A new process as far as the singletons go, the editor, a fresh copy of the server's
+/// data served, and new data folders.</summary>
+public abstract class ServerTest : IDisposable
 {
-	protected const string ClientUrl = "http://127.0.0.1:18090/client/xuanyuan.apk";
-	protected const string Main = "8a4860306fa1434f2b0d3a670b0f2397";
-
 	protected string m_www;
 	protected UpdateServer m_server;
 
-	/// <summary>A new process as far as the singletons go, a fresh copy of the server's data and a
-	/// new data folder.</summary>
-	public CodeUpdateTests()
+	protected ServerTest()
 	{
 		SetField(typeof(Coder), "ms_instance", new Coder());
 		SetField(typeof(DownLoadCodeWindow), "ms_instance", new DownLoadCodeWindow());
 		CHelper.codeUpdateFinish = false;
 		Application.platform = RuntimePlatform.WindowsEditor;
+		GameSetup.instance.platform = false;
 		Application.streamingAssetsPath = Directory.CreateTempSubdirectory().FullName;
 		Application.persistentDataPath = Directory.CreateTempSubdirectory().FullName;
 		AndroidJavaObject.calls.Clear();
@@ -60,9 +57,16 @@ public class CodeUpdateTests : IDisposable
 			Thread.Sleep(5);
 		Assert.True(done(), "timed out");
 	}
+}
+
+// Jobs 3 to 5: the start plays the code update against the server stand-in, as the example does.
+public class CodeUpdateTests : ServerTest
+{
+	private const string ClientUrl = "http://127.0.0.1:18090/client/xuanyuan.apk";
+	private const string Main = "8a4860306fa1434f2b0d3a670b0f2397";
 
 	/// <summary>Start, then Update once a frame until the update finishes or stops.</summary>
-	private static void Run()
+	private static GameObject Run()
 	{
 		GameObject go = new GameObject("CodeUpdate");
 		go.AddComponent<CodeUpdate>();
@@ -72,6 +76,7 @@ public class CodeUpdateTests : IDisposable
 			go.SendMessage("Update");
 			return CHelper.codeUpdateFinish || Coder.instance.error != Coder.ErrorType.None || Coder.instance.type != Coder.UpdateType.None;
 		});
+		return go;
 	}
 
 	private static bool PanelShows(string panel)
@@ -80,11 +85,11 @@ public class CodeUpdateTests : IDisposable
 	}
 
 	[Fact]
-	public void AWholeRunDownloadsTheMissingFilesAndClosesTheWindow()
+	public void AWholeRunDownloadsTheMissingFilesClosesTheWindowAndKeepsDelivering()
 	{
 		File.WriteAllText(Path.Combine(Application.streamingAssetsPath, Main), "kept");
 
-		Run();
+		GameObject go = Run();
 
 		Assert.True(CHelper.codeUpdateFinish);
 		Assert.Null(DownLoadCodeWindow.instance);
@@ -96,6 +101,10 @@ public class CodeUpdateTests : IDisposable
 			if (name != Main)
 				Assert.Equal(File.ReadAllText(Path.Combine(m_www, "code", name)), File.ReadAllText(CHelper.persistentPath + name));
 		}
+		string url = null;
+		CHelper.SendVoice(new byte[] { 1 }, delegate(string answer, bool error, object param) { url = answer; }, null);
+		Until(delegate { go.SendMessage("Update"); return url != null; });
+		Assert.StartsWith("http://127.0.0.1:18090/", url);
 	}
 
 	[Fact]
