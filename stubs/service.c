@@ -27,7 +27,7 @@ static Entry *ms_local = 0;
 static int ms_local_count = 0;
 static char ms_code_name[NAME];
 
-static char *ms_codes = 0;
+static Entry *ms_codes = 0;
 static int ms_code_count = 0;
 static int ms_code_next = 0;
 static unsigned int ms_version = 0;
@@ -54,44 +54,47 @@ static char *text(const unsigned char *data, int size)
 	return s;
 }
 
-/* The first line's version and name; false when they can't be read. */
-static int first_line(char *line, unsigned int *version, char *name)
+/* Reads either index: when code is given, the local index with its code index name and a file
+ * name before each hash, keyed by the name's CRC-32. False on a line that can't be read. */
+static int parse(const unsigned char *data, int size, unsigned int *version, char *code, Entry **list, int *count)
 {
-	return line && (name ? sscanf(line, "%u %99s", version, name) == 2 : sscanf(line, "%u", version) == 1);
-}
-
-static int read_hash(char *line, char *name, char *hash)
-{
-	char rest[2];
-	if (name)
-		return sscanf(line, "%255s %32s %1s", name, hash, rest) == 2 && strlen(hash) == HASH;
-	return sscanf(line, "%32s %1s", hash, rest) == 1 && strlen(hash) == HASH;
+	char *s = text(data, size), *save = 0, *line;
+	char name[256], hash[HASH + 1], rest[2];
+	int ok;
+	line = strtok_r(s, "\r\n", &save);
+	ok = line && (code ? sscanf(line, "%u %99s", version, code) == 2 : sscanf(line, "%u", version) == 1);
+	*list = 0;
+	*count = 0;
+	while (ok && (line = strtok_r(0, "\r\n", &save)) != 0)
+	{
+		if (code)
+			ok = sscanf(line, "%255s %32s %1s", name, hash, rest) == 2;
+		else
+			ok = sscanf(line, "%32s %1s", hash, rest) == 1;
+		if (ok && strlen(hash) == HASH)
+		{
+			*list = realloc(*list, (*count + 1) * sizeof(Entry));
+			(*list)[*count].crc = code ? crc32(name) : 0;
+			memcpy((*list)[*count].hash, hash, HASH);
+			(*count)++;
+		}
+		else
+			ok = 0;
+	}
+	free(s);
+	if (!ok)
+		free(*list);
+	return ok;
 }
 
 int LoadLocal(const unsigned char *data, int size)
 {
-	char *s = text(data, size), *save = 0, *line;
-	char code[NAME], name[256], hash[HASH + 1];
+	char code[NAME];
 	unsigned int version;
-	Entry *list = 0;
-	int count = 0, ok = first_line(strtok_r(s, "\r\n", &save), &version, code);
-	while (ok && (line = strtok_r(0, "\r\n", &save)) != 0)
-	{
-		ok = read_hash(line, name, hash);
-		if (ok)
-		{
-			list = realloc(list, (count + 1) * sizeof(Entry));
-			list[count].crc = crc32(name);
-			memcpy(list[count].hash, hash, HASH);
-			count++;
-		}
-	}
-	free(s);
-	if (!ok)
-	{
-		free(list);
+	Entry *list;
+	int count;
+	if (!parse(data, size, &version, code, &list, &count))
 		return 0;
-	}
 	free(ms_local);
 	ms_local = list;
 	ms_local_count = count;
@@ -148,28 +151,13 @@ int CheckChange(const unsigned char *data, int size, const char *filename)
 
 int LoadCode(const unsigned char *data, int size)
 {
-	char *s = text(data, size), *save = 0, *line, *codes = 0;
-	char hash[HASH + 1];
 	unsigned int version;
-	int count = 0, ok = first_line(strtok_r(s, "\r\n", &save), &version, 0);
-	while (ok && (line = strtok_r(0, "\r\n", &save)) != 0)
-	{
-		ok = read_hash(line, 0, hash);
-		if (ok)
-		{
-			codes = realloc(codes, (count + 1) * HASH);
-			memcpy(codes + count * HASH, hash, HASH);
-			count++;
-		}
-	}
-	free(s);
-	if (!ok)
-	{
-		free(codes);
+	Entry *list;
+	int count;
+	if (!parse(data, size, &version, 0, &list, &count))
 		return 0;
-	}
 	free(ms_codes);
-	ms_codes = codes;
+	ms_codes = list;
 	ms_code_count = count;
 	ms_code_next = 0;
 	ms_version = version;
@@ -185,7 +173,7 @@ int GetCode(char *hash)
 {
 	if (ms_code_next >= ms_code_count)
 		return 0;
-	memcpy(hash, ms_codes + ms_code_next * HASH, HASH);
+	memcpy(hash, ms_codes[ms_code_next].hash, HASH);
 	ms_code_next++;
 	return 1;
 }
