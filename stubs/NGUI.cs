@@ -30,8 +30,6 @@ public class UIRoot : MonoBehaviour
 	public enum Scaling
 	{
 		PixelPerfect,
-		FixedSize,
-		FixedSizeOnMobiles,
 	}
 
 	public Scaling scalingStyle = Scaling.PixelPerfect;

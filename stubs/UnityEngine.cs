@@ -61,10 +61,6 @@ namespace UnityEngine
 		internal List<Component> m_components = new List<Component>();
 		private bool m_active = true;
 
-		public GameObject() : this("New Game Object")
-		{
-		}
-
 		public GameObject(string name)
 		{
 			this.name = name;
@@ -250,9 +246,7 @@ namespace UnityEngine
 	public enum CameraClearFlags
 	{
 		Skybox = 1,
-		SolidColor = 2,
 		Depth = 3,
-		Nothing = 4,
 	}
 
 	public class Camera : Behaviour
@@ -478,11 +472,6 @@ namespace UnityEngine
 
 	public struct Vector4
 	{
-		public float x;
-		public float y;
-		public float z;
-		public float w;
-
 		public static Vector4 zero
 		{
 			get { return new Vector4(); }
