@@ -24,9 +24,10 @@ public abstract class ServerTest : IDisposable
 		AndroidJavaObject.calls.Clear();
 		AndroidJavaObject.answers.Clear();
 		m_www = Directory.CreateTempSubdirectory().FullName;
-		foreach (string file in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "www"), "*", SearchOption.AllDirectories))
+		string data = Path.Combine(AppContext.BaseDirectory, "www");
+		foreach (string file in Directory.GetFiles(data, "*", SearchOption.AllDirectories))
 		{
-			string copy = m_www + file.Substring(Path.Combine(AppContext.BaseDirectory, "www").Length);
+			string copy = m_www + file.Substring(data.Length);
 			Directory.CreateDirectory(Path.GetDirectoryName(copy));
 			File.Copy(file, copy);
 		}
@@ -53,9 +54,11 @@ public abstract class ServerTest : IDisposable
 	protected static void Until(Func<bool> done)
 	{
 		DateTime end = DateTime.Now.AddSeconds(10);
-		while (!done() && DateTime.Now < end)
+		while (!done())
+		{
+			Assert.True(DateTime.Now < end, "timed out");
 			Thread.Sleep(5);
-		Assert.True(done(), "timed out");
+		}
 	}
 }
 
