@@ -16,7 +16,7 @@ public class BallBounce : MonoBehaviour
     void FixedUpdate()
     {
         float t = Time.fixedDeltaTime * timescale;
-        float acc = -9.81f * t;
+        float acc = -9.81f;
         if (py < ground)
 		{
             // This spring push grows with depth below ground and drives the bounce back up.

@@ -130,6 +130,7 @@ class Coder
 		m_error = ErrorType.None;
 		m_state = StateType.None;
 		m_type = UpdateType.None;
+		m_downloaded = 0;
 	}
 	
 	public void Shutdown()
@@ -236,6 +237,7 @@ class Coder
 			catch(System.Exception ex)
 			{
 				Logger.Error("Coder file error: {0}", ex);
+				fs.Dispose();
 				if(DownLoadCodeWindow.instance != null)
 					DownLoadCodeWindow.instance.type = DownLoadCodeWindow.FunctionType.TypeDiskFull;
 			}

@@ -202,12 +202,31 @@ public class WindowLayout : MonoBehaviour
 		return result;
 	}
 
+	private static WindowLayout.GuiAsset FindOwner(List<WindowLayout.GuiAsset> groups, Transform node)
+	{
+		WindowLayout.GuiAsset result = null;
+		List<WindowLayout.GuiAsset>.Enumerator enumerator = groups.GetEnumerator();
+		while (enumerator.MoveNext())
+		{
+			WindowLayout.GuiAsset current = enumerator.Current;
+			if (current.list.Contains(node))
+			{
+				result = current;
+				break;
+			}
+		}
+		return result;
+	}
+
 	/// <summary>
 	/// Rebuilds the font and atlas groups from scratch on each call. Stops before writing any
 	/// layout values if WindowBackground or its BoxCollider is missing.
 	/// </summary>
 	public void Export()
 	{
+		// Sprites and labels detached by an earlier export are named by the group they were in.
+		List<WindowLayout.GuiAsset> oldFont = new List<WindowLayout.GuiAsset>(this.m_font);
+		List<WindowLayout.GuiAsset> oldAtlas = new List<WindowLayout.GuiAsset>(this.m_atlas);
 		this.m_font.Clear();
 		this.m_atlas.Clear();
 		Transform transform = base.transform.FindChild("WindowBackground");
@@ -223,26 +242,26 @@ public class WindowLayout : MonoBehaviour
 			return;
 		}
 		// The enum values are not the stored bits: Vertical sets bit 1 and Horizontal sets bit 4.
-		// Only None clears earlier bits; the other choices OR into the previous value.
+		// Each export stores only the bits of the current choice.
 		if (this.extrude == WindowLayout.Extrude.None)
 		{
 			this.m_extrude = 0;
 		}
 		else if (this.extrude == WindowLayout.Extrude.Vertical)
 		{
-			this.m_extrude |= 1;
+			this.m_extrude = 1;
 		}
 		else if (this.extrude == WindowLayout.Extrude.Horizontal)
 		{
-			this.m_extrude |= 4;
+			this.m_extrude = 4;
 		}
 		else if (this.extrude == WindowLayout.Extrude.Both)
 		{
-			this.m_extrude |= 1;
+			this.m_extrude = 1;
 			this.m_extrude |= 4;
 		}
-		// Property flags are only ever added, so unticking moveClose or closeAsHide leaves the bit
-		// from an earlier export.
+		// Both property flags are set afresh on each export, so unticking one clears its bit.
+		this.m_property &= ~3;
 		if (this.moveClose)
 		{
 			this.m_property |= 1;
@@ -269,8 +288,10 @@ public class WindowLayout : MonoBehaviour
 		{
 			UISprite uISprite = array[i];
 			UIAtlas atlas = uISprite.atlas;
-			// A sprite with no atlas fails here, because atlas.name is read without a null check.
-			WindowLayout.GuiAsset guiAsset = this.FindAtlas(atlas.name);
+			// A sprite with no atlas that was in no earlier group fails here, as its name is read
+			// without a null check.
+			string atlasName = (atlas != null) ? atlas.name : WindowLayout.FindOwner(oldAtlas, uISprite.transform).name;
+			WindowLayout.GuiAsset guiAsset = this.FindAtlas(atlasName);
 			if (guiAsset != null)
 			{
 				guiAsset.list.Add(uISprite.transform);
@@ -278,11 +299,11 @@ public class WindowLayout : MonoBehaviour
 			else
 			{
 				guiAsset = new WindowLayout.GuiAsset();
-				guiAsset.name = atlas.name;
+				guiAsset.name = atlasName;
 				guiAsset.list.Add(uISprite.transform);
 				this.m_atlas.Add(guiAsset);
 			}
-			// The atlas is detached after grouping, so a second export cannot regroup this sprite.
+			// The atlas is detached after grouping; a second export finds its group again above.
 			uISprite.atlas = null;
 		}
 		UILabel[] componentsInChildren2 = base.gameObject.GetComponentsInChildren<UILabel>(true);
@@ -291,7 +312,8 @@ public class WindowLayout : MonoBehaviour
 		{
 			UILabel uILabel = array2[j];
 			UIFont font = uILabel.font;
-			WindowLayout.GuiAsset guiAsset2 = this.FindFont(font.name);
+			string fontName = (font != null) ? font.name : WindowLayout.FindOwner(oldFont, uILabel.transform).name;
+			WindowLayout.GuiAsset guiAsset2 = this.FindFont(fontName);
 			if (guiAsset2 != null)
 			{
 				guiAsset2.list.Add(uILabel.transform);
@@ -299,12 +321,12 @@ public class WindowLayout : MonoBehaviour
 			else
 			{
 				guiAsset2 = new WindowLayout.GuiAsset();
-				guiAsset2.name = font.name;
+				guiAsset2.name = fontName;
 				guiAsset2.list.Add(uILabel.transform);
 				this.m_font.Add(guiAsset2);
 			}
-			// The font is detached the same way as the atlas above, and a label with no font fails
-			// at font.name.
+			// The font is detached and found again the same way as the atlas above, and a label with
+			// no font and no earlier group fails at its name.
 			uILabel.font = null;
 		}
 	}

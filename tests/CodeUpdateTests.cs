@@ -111,6 +111,20 @@ public class CodeUpdateTests : ServerTest
 	}
 
 	[Fact]
+	public void ApplyingAgainCountsFromNothing()
+	{
+		GameObject go = Run();
+		File.Delete(CHelper.persistentPath + Coder.instance.list[0]);
+		File.Delete(CHelper.persistentPath + Coder.instance.list[1]);
+
+		Coder.instance.Apply();
+		Until(delegate { go.SendMessage("Update"); return Coder.instance.state == Coder.StateType.Finish; });
+
+		Assert.Equal(3, Coder.instance.downloaded);
+		Assert.True(File.Exists(CHelper.persistentPath + Coder.instance.list[1]));
+	}
+
+	[Fact]
 	public void WithoutTheServerTheNetworkPanelShows()
 	{
 		m_server.Stop();

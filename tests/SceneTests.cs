@@ -14,7 +14,7 @@ public class SceneTests
 		MegaModifyObject modifier = go.AddComponent<MegaModifyObject>();
 		BallBounce ball = go.AddComponent<BallBounce>();
 		ball.ground = 0f;
-		ball.py = -0.5f;
+		ball.py = -2f;
 
 		go.SendMessage("FixedUpdate");
 		Assert.True(ball.vel > 0f, "the spring pushes a ball below ground back up");
@@ -27,7 +27,7 @@ public class SceneTests
 		ball.py = 2f;
 		ball.vel = 0f;
 		go.SendMessage("FixedUpdate");
-		Assert.True(ball.vel < 0f, "gravity pulls a ball above ground down");
+		Assert.Equal(-9.81f * Time.fixedDeltaTime, ball.vel, 0.0001f);
 		go.SendMessage("Update");
 		Assert.Equal(0f, stretch.amount);
 		Assert.True(modifier.enabled);
@@ -99,7 +99,7 @@ public class SceneTests
 		Assert.Equal(0.25f, layout.horizontal);
 		Assert.Equal(0.25f, layout.vertical);
 		Assert.Equal(320f / 180f, layout.ratio);
-		Assert.Equal(1 | 4, layout.extrudeType);
+		Assert.Equal(4, layout.extrudeType);
 		Assert.Equal(1, layout.property);
 		Assert.Equal(2, layout.atlas.Count);
 		Assert.Equal("Common", layout.atlas[0].name);
@@ -108,6 +108,17 @@ public class SceneTests
 		Assert.Equal("Font", layout.font[0].name);
 		Assert.Null(first.atlas);
 		Assert.Null(label.font);
+
+		layout.extrude = WindowLayout.Extrude.Vertical;
+		layout.moveClose = false;
+		layout.Export();
+
+		Assert.Equal(1, layout.extrudeType);
+		Assert.Equal(0, layout.property);
+		Assert.Equal(2, layout.atlas.Count);
+		Assert.Equal("Common", layout.atlas[0].name);
+		Assert.Equal(2, layout.atlas[0].list.Count);
+		Assert.Equal("Font", layout.font[0].name);
 	}
 
 	[Fact]
