@@ -229,13 +229,13 @@ public class WindowLayout : MonoBehaviour
 		List<WindowLayout.GuiAsset> oldAtlas = new List<WindowLayout.GuiAsset>(this.m_atlas);
 		this.m_font.Clear();
 		this.m_atlas.Clear();
-		Transform transform = base.transform.FindChild("WindowBackground");
-		if (transform == null)
+		Transform background = base.transform.FindChild("WindowBackground");
+		if (background == null)
 		{
 			Logger.Error("Can't find WindowBackground node\n");
 			return;
 		}
-		BoxCollider boxCollider = transform.gameObject.GetComponent<BoxCollider>();
+		BoxCollider boxCollider = background.gameObject.GetComponent<BoxCollider>();
 		if (boxCollider == null)
 		{
 			Logger.Error("Can't find BoxCollide in WindowBackground node\n");
@@ -272,62 +272,60 @@ public class WindowLayout : MonoBehaviour
 		}
 		// Position is stored as a fraction of the screen, e.g. x 480 on a 960-wide screen gives
 		// 0.5.
-		this.m_x = base.transform.position.x / (float)Screen.width;
-		this.m_y = base.transform.position.y / (float)Screen.height;
+		this.m_x = base.transform.position.x / Screen.width;
+		this.m_y = base.transform.position.y / Screen.height;
 		// Size comes from the collider and is truncated to whole units, so 300.9 becomes 300.
 		this.m_width = (int)boxCollider.size.x;
 		this.m_height = (int)boxCollider.size.y;
-		this.m_vertical = (float)this.m_height / (float)Screen.height;
-		this.m_horizontal = (float)this.m_width / (float)Screen.width;
+		this.m_vertical = (float)this.m_height / Screen.height;
+		this.m_horizontal = (float)this.m_width / Screen.width;
 		// A collider height under 1 gives m_height 0, which makes the ratio infinite or NaN.
-		this.m_ratio = (float)this.m_width / (float)this.m_height;
+		this.m_ratio = (float)this.m_width / this.m_height;
 		// Passing true also collects sprites under inactive children.
-		UISprite[] componentsInChildren = base.gameObject.GetComponentsInChildren<UISprite>(true);
-		UISprite[] array = componentsInChildren;
-		for (int i = 0; i < array.Length; i++)
+		UISprite[] sprites = base.gameObject.GetComponentsInChildren<UISprite>(true);
+		for (int i = 0; i < sprites.Length; i++)
 		{
-			UISprite uISprite = array[i];
-			UIAtlas atlas = uISprite.atlas;
+			UISprite sprite = sprites[i];
+			UIAtlas atlas = sprite.atlas;
 			// A sprite with no atlas that was in no earlier group fails here, as its name is read
 			// without a null check.
-			string atlasName = (atlas != null) ? atlas.name : WindowLayout.FindOwner(oldAtlas, uISprite.transform).name;
+			string atlasName = (atlas != null) ? atlas.name : WindowLayout.FindOwner(oldAtlas, sprite.transform).name;
 			WindowLayout.GuiAsset guiAsset = this.FindAtlas(atlasName);
 			if (guiAsset != null)
 			{
-				guiAsset.list.Add(uISprite.transform);
+				guiAsset.list.Add(sprite.transform);
 			}
 			else
 			{
 				guiAsset = new WindowLayout.GuiAsset();
 				guiAsset.name = atlasName;
-				guiAsset.list.Add(uISprite.transform);
+				guiAsset.list.Add(sprite.transform);
 				this.m_atlas.Add(guiAsset);
 			}
 			// The atlas is detached after grouping; a second export finds its group again above.
-			uISprite.atlas = null;
+			sprite.atlas = null;
 		}
-		UILabel[] componentsInChildren2 = base.gameObject.GetComponentsInChildren<UILabel>(true);
-		UILabel[] array2 = componentsInChildren2;
-		for (int j = 0; j < array2.Length; j++)
+		UILabel[] labels = base.gameObject.GetComponentsInChildren<UILabel>(true);
+		for (int j = 0; j < labels.Length; j++)
 		{
-			UILabel uILabel = array2[j];
-			UIFont font = uILabel.font;
-			string fontName = (font != null) ? font.name : WindowLayout.FindOwner(oldFont, uILabel.transform).name;
-			WindowLayout.GuiAsset guiAsset2 = this.FindFont(fontName);
-			if (guiAsset2 != null)
+			UILabel label = labels[j];
+			UIFont font = label.font;
+			string fontName = (font != null) ? font.name : WindowLayout.FindOwner(oldFont, label.transform).name;
+			WindowLayout.GuiAsset guiAsset = this.FindFont(fontName);
+			if (guiAsset != null)
 			{
-				guiAsset2.list.Add(uILabel.transform);
+				guiAsset.list.Add(label.transform);
 			}
 			else
 			{
-				guiAsset2 = new WindowLayout.GuiAsset();
-				guiAsset2.name = fontName;
-				guiAsset2.list.Add(uILabel.transform);
-				this.m_font.Add(guiAsset2);
+				guiAsset = new WindowLayout.GuiAsset();
+				guiAsset.name = fontName;
+				guiAsset.list.Add(label.transform);
+				this.m_font.Add(guiAsset);
 			}
 			// The font is detached and found again the same way as the atlas above, and a label with
 			// no font and no earlier group fails at its name.
-			uILabel.font = null;
+			label.font = null;
 		}
 	}
 }
