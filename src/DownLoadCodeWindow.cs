@@ -21,7 +21,7 @@ public class DownLoadCodeWindow
     private GameObject m_panel_lack_disk = null;
     private GameObject m_panel_net_anomaly = null;
 
-    private GameObject m_go_process = null;
+    private GameObject m_go_progress = null;
     private GameObject m_go_slider_fore = null;
     private GameObject m_go_check = null;
 
@@ -115,7 +115,7 @@ public class DownLoadCodeWindow
 
         go_tip.SetActive(false);
         go_down_load.SetActive(false);
-        m_go_process.SetActive(false);
+        m_go_progress.SetActive(false);
         m_go_slider_fore.SetActive(false);
         m_slider.sliderValue = 0;
         m_lab_schedule.text = "0";
@@ -170,9 +170,9 @@ public class DownLoadCodeWindow
     {
         if (total > 0)
         {
-            if (!m_go_process.activeSelf)
+            if (!m_go_progress.activeSelf)
             {
-                m_go_process.SetActive(true);
+                m_go_progress.SetActive(true);
             }
             // Percentage from 0 to 100. For example, 30 of 120 gives 25.
             float progress = finish * 100.0f / total;
@@ -205,11 +205,11 @@ public class DownLoadCodeWindow
         }
         else
         {
-            if (m_go_process.activeSelf)
+            if (m_go_progress.activeSelf)
             {
-                m_go_process.SetActive(false);
+                m_go_progress.SetActive(false);
             }
-            m_lab_schedule.text = (0).ToString();
+            m_lab_schedule.text = "0";
             m_slider.sliderValue = 0;
             m_cache_progress = 0.06f;
         }
@@ -234,7 +234,7 @@ public class DownLoadCodeWindow
         m_panel_net_anomaly    = Find("PanelNetAnomaly");
         m_go_check             = Find("check");
 
-        m_go_process           = Find(m_panel_down_load, "PanelProgress");
+        m_go_progress          = Find(m_panel_down_load, "PanelProgress");
         m_go_slider_fore       = Find(m_panel_down_load, "foreground2");
 
         m_lab_client_version   = Find("lab_cin").GetComponent<UILabel>();
@@ -276,7 +276,6 @@ public class DownLoadCodeWindow
         GameObject node = CodeUpdate.instantie(obj);
         GameObject.DontDestroyOnLoad(node); 
 
-        Vector3 pos = node.transform.position;
         node.transform.parent = m_root.transform;
         node.transform.localPosition = Vector3.zero;
         node.transform.localScale = Vector3.one;
@@ -318,7 +317,7 @@ public class DownLoadCodeWindow
         UIRoot uiRoot = obj.AddComponent<UIRoot>();
         uiRoot.scalingStyle = UIRoot.Scaling.PixelPerfect;
        
-        uiRoot.minimumHeight = uiRoot.manualHeight = Check4x3() ? 320: 320;
+        uiRoot.minimumHeight = uiRoot.manualHeight = 320;
 
         Camera cam = NGUITools.AddChild<Camera>(obj);
         SetUICamera(cam, 8);
@@ -358,7 +357,7 @@ public class DownLoadCodeWindow
     {
         if (m_win_obj != null)
         {
-            return Find(m_win_obj.gameObject, name);
+            return Find(m_win_obj, name);
         }
         return null;
     }
