@@ -57,11 +57,11 @@ public class CHelper
 		set{ ms_local = null; }
 	}
 	
-	private static bool m_code_update_finish = false;
+	private static bool ms_code_update_finish = false;
 	public static bool codeUpdateFinish
 	{
-		get{ return  m_code_update_finish; }
-		set{ m_code_update_finish = value; }
+		get{ return ms_code_update_finish; }
+		set{ ms_code_update_finish = value; }
 	}
 	
 	// 发布时必须修改
@@ -170,7 +170,6 @@ public class CHelper
 			}
 			else
 			{
-				data = ms_local;
 				int result = CheckChange(ms_local, ms_local.Length, filename);
 				// A result of 0 loads the bundled bytes as they are. -1 loads the disk copy
 				// instead. Any other nonzero result overwrites the disk copy with the bundled
@@ -412,7 +411,6 @@ public class CHelper
 	
 	public static void SendVoice(byte[] data, Voice.Handle handle, object param)
 	{
-		string url = GameSetup.instance.voiceUrl;
 		Voice v = new Voice();
 		v.param = param;
 		v.handle = handle;
@@ -425,7 +423,7 @@ public class CHelper
 	/// </summary>
 	private static void OnSendVoice(byte[] data, object param, bool error)
 	{
-		Logger.Debug("======================= VoiceHelper::OnSendVoice: {0}", data == null ? "null" : Encoding.UTF8.GetString(data, 0, data.Length));
+		Logger.Debug("======================= CHelper::OnSendVoice: {0}", data == null ? "null" : Encoding.UTF8.GetString(data, 0, data.Length));
 		Voice v = (Voice)param;
 		if(error)
 		{
@@ -435,7 +433,6 @@ public class CHelper
 		{
 			v.handle(Encoding.UTF8.GetString(data, 0, data.Length), false, v.param);
 		}
-		v = null;
 	}
 	
 	public static void ApplyVoice(string url, Httper.Loader.Handle handle, object param)
