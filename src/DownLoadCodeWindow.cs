@@ -158,11 +158,8 @@ public class DownLoadCodeWindow
 
     private void RefreshDownLoadCode()
     {
-        int total = 0;
-        int finish = 0;
-
-        total = Coder.instance.total;
-        finish = Coder.instance.downloaded;
+        int total = Coder.instance.total;
+        int finish = Coder.instance.downloaded;
         RefreshDownLoad(total, finish);
     }
 
