@@ -219,7 +219,7 @@ public class WindowLayout : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Rebuilds the font and atlas groups from scratch on each call. Stops before writing any
+	/// Rebuilds the font and atlas groups on each call. Stops before writing any
 	/// layout values if WindowBackground or its BoxCollider is missing.
 	/// </summary>
 	public void Export()
@@ -257,8 +257,7 @@ public class WindowLayout : MonoBehaviour
 		}
 		else if (this.extrude == WindowLayout.Extrude.Both)
 		{
-			this.m_extrude = 1;
-			this.m_extrude |= 4;
+			this.m_extrude = 1 | 4;
 		}
 		// Both property flags are set afresh on each export, so unticking one clears its bit.
 		this.m_property &= ~3;
